@@ -199,12 +199,12 @@ public class IdentityApiIntegration : ApiIntegration, IIdentityApiIntegration
         return await this.GetAsync<UserResult>(uri);
     }
     /// <summary>
-    /// Only this call forwards an explicit token; the other calls pass none. The username is joined
-    /// into the path as given, without encoding.
+    /// Only this call forwards an explicit token; the other calls pass none. The username is encoded
+    /// as one path segment.
     /// </summary>
     public async Task<UserResult?> GetUserByName(string username, string? token = null)
     {
-        Uri uri = this.CreateRequestUri("User/v1/GetByName/" + username);
+        Uri uri = this.CreateRequestUri("User/v1/GetByName/" + Uri.EscapeDataString(username));
         return await this.GetAsync<UserResult>(uri, token);
     }
     public async Task<IsPrimaryHostUserResult?> GetIsPrimaryHostUser(int userId)
@@ -278,7 +278,7 @@ public class IdentityApiIntegration : ApiIntegration, IIdentityApiIntegration
     /// </summary>
     public async Task<UserLocationNoAccessListResult?> GetUserLocationNoAccessSearchList(int userId, int employerId, string? searchPhrase)
     {
-        Uri uri = this.CreateRequestUri($"UserLocation/v1/GetNoAccessSearchList/{userId}/{employerId}/{searchPhrase}");
+        Uri uri = this.CreateRequestUri($"UserLocation/v1/GetNoAccessSearchList/{userId}/{employerId}/{Uri.EscapeDataString(searchPhrase ?? "")}");
         return await this.GetAsync<UserLocationNoAccessListResult>(uri);
     }
 

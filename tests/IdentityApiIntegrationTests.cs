@@ -133,6 +133,7 @@ public class IdentityApiIntegrationTests(IdentityService service) : IClassFixtur
         Assert.Equal(user.Id, Assert.Single(await this.identity.GetUserListForPhysical(7)).Id);
         Assert.Equal(user.Id, Assert.Single(await this.identity.GetPrimaryHostUserList()).Id);
         Assert.Equal(user.Id, Assert.Single(await this.identity.GetUserFilteredList("ann")).Id);
+        Assert.Equal(await this.NewUser("ACME\\ola"), (await this.identity.GetUserByName("ACME\\ola")).Id);
         Assert.True((await this.identity.GetIsPrimaryHostUser(user.Id)).IsPrimaryHostUser);
         await Ok(this.identity.UpdateUser(new(user.Id, "hanna.b", 8, false)));
         Assert.Equal(new UserResult(user.Id, "hanna.b", 8, false), await this.identity.GetUser(user.Id));
@@ -168,6 +169,7 @@ public class IdentityApiIntegrationTests(IdentityService service) : IClassFixtur
         await Ok(this.identity.UpdateUserLocation(new(user, [3])));
         Assert.Equal([1, 2], (await this.identity.GetUserLocationNoAccessSearchList(user, 1, null)).Locations.Select(l => l.Id));
         Assert.Equal([2], (await this.identity.GetUserLocationNoAccessSearchList(user, 1, "South")).Locations.Select(l => l.Id));
+        Assert.Empty((await this.identity.GetUserLocationNoAccessSearchList(user, 1, "South?")).Locations);
         await Ok(this.identity.AddUserLocations(new(user, [1])));
         Assert.Equal([1, 3], (await this.identity.GetUserLocationList(user)).Select(l => l.Id));
         Assert.Equal([1, 3], (await this.identity.GetUserLocationAccessTree(user)).Where(l => l.HasAccess).Select(l => l.Id));
